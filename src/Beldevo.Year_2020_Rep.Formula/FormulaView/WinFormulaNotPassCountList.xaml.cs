@@ -5,8 +5,6 @@ using Beldevo.Year_2020_Rep.Configuration.DbOperate;
 using Beldevo.Year_2020_Rep.Formula.DbOperate;
 using Beldevo.Year_2020_Rep.Formula.View;
 using Beldevo.Year_2020_Rep.JTableLib;
-using Report.BaseReport.Formula.Relation;
-using Report.BaseReport.Files;
 using Beldevo.Year_2020_Rep.Unity;
 
 namespace Beldevo.Year_2020_Rep.Formula.FormulaView
