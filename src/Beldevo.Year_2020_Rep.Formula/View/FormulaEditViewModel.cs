@@ -4,6 +4,7 @@ using Beldevo.Year_2020_Rep.FormulaService;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
 using Beldevo.Year_2020_Rep.Formula.View.ViewModel;
 using RulesEngine;
+using Expression = RulesEngine.Expression;
 using System;
 using System.Collections.Generic;
 using System.Data;
