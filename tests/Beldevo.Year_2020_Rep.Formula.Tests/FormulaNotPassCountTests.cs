@@ -6,7 +6,6 @@ using Beldevo.Year_2020_Rep.JTableLib.Common;
 using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
 using Microsoft.Data.Sqlite;
-using System;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -17,24 +16,9 @@ namespace Beldevo.Year_2020_Rep.Formula.Tests
     /// <summary>
     /// 在临时目录的 Data.db 上运行公式，统计未通过的填报单位
     /// </summary>
-    public class FormulaNotPassCountTests : IDisposable
+    public class FormulaNotPassCountTests
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-
-        public FormulaNotPassCountTests()
-        {
-            Directory.CreateDirectory(Path.Combine(folder, "JTableXML"));
-            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "JTableXML")))
-            {
-                File.Copy(file, Path.Combine(folder, "JTableXML", Path.GetFileName(file)));
-            }
-            JTableContext.Instance.DataFolder = folder;
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
-        }
+        private readonly string folder = TestFolder.Create();
 
         [Fact]
         public void NewDataDbHasTheMappedTables()
