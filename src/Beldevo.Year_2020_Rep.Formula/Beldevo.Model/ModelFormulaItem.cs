@@ -147,11 +147,11 @@ namespace Beldevo.Model
         }
 
         /// <summary>
-        /// 保存的值是否都相同
+        /// 保存的值是否都相同（两者都经过一次序列化往返，空集合与 null 相同）
         /// </summary>
         public bool IsSameValue(ModelFormulaItem other)
         {
-            return other != null && ToXml() == other.ToXml();
+            return other != null && DeepCloneWithCollection().ToXml() == other.DeepCloneWithCollection().ToXml();
         }
 
         /// <summary>
