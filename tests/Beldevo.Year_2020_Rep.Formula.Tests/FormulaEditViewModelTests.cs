@@ -120,6 +120,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Tests
             Assert.Equal("1", editor.FormulaItem.FormulaID);
             Assert.False(editor.CanFormulaSave());
             Saved(editor, "j1_1_1 > 0");
+            Assert.False(editor.CanFormulaSave());
 
             editor.FormulaItem.Formula = "j1_1_1 > 1";
             Assert.True(editor.CanFormulaSave());
@@ -167,12 +168,15 @@ namespace Beldevo.Year_2020_Rep.Formula.Tests
         {
             FormulaEditViewModel editor = TestFolder.NewEditor();
             editor.FormulaItem.ErrorInfo = "第一行与第二行不符";
-            Saved(editor, "abs(j1_1_1 - j1_2_1) < 0.5 && max(j1_1_1, j1_2_1, 3) == 5 && min(j1_1_1, 9) == 5 && subs(j1_dqdm, 0, 2) == \"52\" && compare(j1_lsgxdm, \"10\") > 0");
+            Saved(editor, "abs(j1_1_1 - j1_2_1) < 0.5 && max(j1_1_1, j1_2_1, 3) == 5 && min(j1_1_1, 9) == 5 && subs(j1_dqdm, 0, 2) == \"52\" && compare(j1_lsgxdm, \"10\") > 0 && list(j1_dqdm, \"520101\", \"520102\")");
 
             var values = new Dictionary<string, string> { { "j1_1_1", "5" }, { "j1_2_1", "4.8" }, { "j1_dqdm", "520102" }, { "j1_lsgxdm", "20" } };
             Assert.Equal("", editor.FormulaRun(values));
 
             values["j1_lsgxdm"] = "01";
+            Assert.Equal(new[] { editor.FormulaItem.FormulaID, "第一行与第二行不符" }, editor.FormulaRun(values));
+            values["j1_lsgxdm"] = "20";
+            values["j1_dqdm"] = "520103";
             Assert.Equal(new[] { editor.FormulaItem.FormulaID, "第一行与第二行不符" }, editor.FormulaRun(values));
 
             values.Remove("j1_2_1");

@@ -57,9 +57,12 @@ namespace RulesEngine
             return decimal.Parse(code, CultureInfo.InvariantCulture);
         }
 
-        public static string[] LIST(params string[] values)
+        /// <summary>
+        /// 代码是否为所列代码之一
+        /// </summary>
+        public static bool LIST(string code, params string[] values)
         {
-            return values;
+            return values.Contains(code);
         }
 
         /// <summary>
