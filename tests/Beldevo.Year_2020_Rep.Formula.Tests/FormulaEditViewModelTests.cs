@@ -61,6 +61,12 @@ namespace Beldevo.Year_2020_Rep.Formula.Tests
             editor.FormulaItem.Formula = "";
             Assert.False(editor.CheckFormula(out msg));
             Assert.Equal("请输入校验公式！", msg);
+
+            string folder = TestFolder.Create();
+            File.Copy(Path.Combine(folder, "JTableXML", "j1.xml"), Path.Combine(folder, "JTableXML", "j1b.xml"));
+            editor = new FormulaEditViewModel { Mappings = new SelectCellViewModel().Mappings };
+            editor.FormulaItem.Formula = "j1_lsgxdm != \"52\"";
+            Assert.True(editor.CheckFormula(out msg), msg);
         }
 
         [Fact]
@@ -142,7 +148,6 @@ namespace Beldevo.Year_2020_Rep.Formula.Tests
         public void IntermediateResults_AreAddedUpdatedAndDeleted()
         {
             FormulaEditViewModel editor = TestFolder.NewEditor();
-            editor.FormulaItem.Formula = "j1_1_1 > 0";
             string msg;
 
             editor.IntermediateResult.Formula = "J1_1_1 + 1";

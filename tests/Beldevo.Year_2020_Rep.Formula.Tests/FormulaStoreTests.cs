@@ -69,6 +69,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Tests
 
             manager.Import(file, 1);
             Assert.Equal(new[] { "b" }, manager.ModelFormulaItemCollection.Where(f => f.SFZDY == 1).Select(f => f.FormulaID));
+            Assert.Single(manager.ModelFormulaItemCollection, f => f.FormulaID == "b");
 
             File.WriteAllText(file, "not xml");
             Assert.ThrowsAny<System.Exception>(() => manager.Import(file, 2));

@@ -93,11 +93,11 @@ namespace Beldevo.Year_2020_Rep.Formula.View
 
         private void IntermediateResultsAppendText(string param)
         {
-            if (FormulaCommentString.Sourcelsgxdm == param
-                || FormulaCommentString.Sourcedqdm == param)
+            if (FormulaCommentString.Sourcelsgxdm == param.Trim()
+                || FormulaCommentString.Sourcedqdm == param.Trim())
             {
                 string viewTableName = this.ucSelectCell.CurrentTableName;
-                param = String.Format("{0}_{1}", viewTableName, param);
+                param = String.Format("{0}_{1}", viewTableName, param.Trim());
             }
 
             int index = 0;

@@ -67,12 +67,12 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
         }
 
         /// <summary>
-        /// 覆盖导入：文件中的公式替换该类的全部公式
+        /// 覆盖导入：文件中的公式替换该类的全部公式，以及其他类中编号相同的公式
         /// </summary>
         public void Import(string file, int sfzdy)
         {
             List<ModelFormulaItem> items = JTableFormulaQueue.ReadFile(file);
-            foreach (ModelFormulaItem item in ModelFormulaItemCollection.Where(f => f.SFZDY == sfzdy).ToList())
+            foreach (ModelFormulaItem item in ModelFormulaItemCollection.Where(f => f.SFZDY == sfzdy || items.Any(i => i.FormulaID == f.FormulaID)).ToList())
             {
                 ModelFormulaItemCollection.Remove(item);
             }

@@ -149,7 +149,7 @@ namespace Beldevo.Year_2020_Rep.Formula.View
         /// <returns></returns>
         internal bool CheckFormula(out string msg)
         {
-            var retrun = PreCheck(out msg);
+            var retrun = PreCheck(out msg, FormulaItem);
             if (retrun)
             {
                 retrun = JTableFormulaManager.CheckFormula(FormulaItem.Formula,out msg,ParDic)!=null;
@@ -385,15 +385,15 @@ namespace Beldevo.Year_2020_Rep.Formula.View
         /// </summary>
         /// <param name="msg"></param>
         /// <returns></returns>
-        private bool PreCheck(out string msg)
+        private bool PreCheck(out string msg, ModelFormulaItem formula)
         {
             msg = null;
-            if (string.IsNullOrEmpty(FormulaItem.Formula))
+            if (string.IsNullOrEmpty(formula.Formula))
             {
                 msg = "请输入校验公式！";
                 return false;
             }
-            if (!string.IsNullOrEmpty(FormulaItem.ErrorInfo) && FormulaItem.ErrorInfo.Length > 500)
+            if (!string.IsNullOrEmpty(formula.ErrorInfo) && formula.ErrorInfo.Length > 500)
             {
                 msg = "出错信息长度不能超过500！";
                 return false;
@@ -408,7 +408,7 @@ namespace Beldevo.Year_2020_Rep.Formula.View
         /// <returns></returns>
         private bool EditeFormulaValue(out string msg,ModelFormulaItem formula, bool NeededCellParm = true)
         {
-            var retrun = PreCheck(out msg);
+            var retrun = PreCheck(out msg, formula);
             if (!retrun)
             {
                 return retrun;
@@ -647,8 +647,8 @@ namespace Beldevo.Year_2020_Rep.Formula.View
 
                 string str1 = GetSourcelsgxdm(FormulaCommentString.Sourcelsgxdm, jTableMap.DataTableName);
                 string str2 = GetSourcelsgxdm(FormulaCommentString.Sourcedqdm, jTableMap.DataTableName);
-                ParDic.Add(str1, "\"1712sdddd34567hddhdddsdsdsd\"");
-                ParDic.Add(str2, "\"1712sdddd34567hddhdddsdsdsd\"");
+                ParDic[str1] = "\"1712sdddd34567hddhdddsdsdsd\"";
+                ParDic[str2] = "\"1712sdddd34567hddhdddsdsdsd\"";
             }
         }
 

@@ -326,89 +326,96 @@ namespace Beldevo.Year_2020_Rep.Formula.View
 
             Thread t = new Thread(() =>
             {
-                List<string[]> excelBindHead = new List<string[]>
+                try
                 {
-                    new string[] { "FormulaID", "公式编号" },
-                    new string[] { "JBDM", "基表" },
-                    new string[] { "Formula", "公式" },
-                    new string[] { "ErrorInfo", "校验信息" },
-                    new string[] { "FType", "类型" },
-                    new string[] { "IntermediateResult", "中间结果" },
-                };
-                string[] excludeFiledList = new string[] { "FormulaID", "JBDM", "Formula", "ErrorInfo", "FType" };
-                if (JTableFormulaManager.ModelFormulaItemCollection != null && JTableFormulaManager.ModelFormulaItemCollection.Any())
-                {
-                    IEnumerable<ModelFormulaItem> tempList = JTableFormulaManager.ModelFormulaItemCollection.Where(f => f.SFZDY == SFZDY);
-                    /// 这两步不能缺 五个导出界面 这个界面表格头没有设置默认排序
-                    /// 先默认当做 按公式编号排 等字段有变化 或 设置了 默认排序
-                    /// 到时候 看怎么调整
-                    if (SortMemberPath == null)
+                    List<string[]> excelBindHead = new List<string[]>
                     {
-                        SortMemberPath = "FormulaID";
-                    }
-                    if (!SortMemberDirection.HasValue)
+                        new string[] { "FormulaID", "公式编号" },
+                        new string[] { "JBDM", "基表" },
+                        new string[] { "Formula", "公式" },
+                        new string[] { "ErrorInfo", "校验信息" },
+                        new string[] { "FType", "类型" },
+                        new string[] { "IntermediateResult", "中间结果" },
+                    };
+                    string[] excludeFiledList = new string[] { "FormulaID", "JBDM", "Formula", "ErrorInfo", "FType" };
+                    if (JTableFormulaManager.ModelFormulaItemCollection != null && JTableFormulaManager.ModelFormulaItemCollection.Any())
                     {
-                        SortMemberDirection = ListSortDirection.Ascending;
-                    }
-
-                    if (SortMemberDirection == ListSortDirection.Ascending)
-                    {
-                        tempList = tempList.OrderBy(f => f.GetType().GetProperty(SortMemberPath).GetValue(f, null));
-                    }
-                    else
-                    {
-                        tempList = tempList.OrderByDescending(f => f.GetType().GetProperty(SortMemberPath).GetValue(f, null));
-                    }
-                    List<ModelFormulaItem> allList = tempList.ToList();
-                    DataTable dt = DataTableIListConverter.ToDataTable(allList, excludeFiledList);
-
-                    List<DataColumn> removeColumnList = new List<DataColumn>();
-                    foreach (DataColumn column in dt.Columns)
-                    {
-                        if (!excludeFiledList.Contains(column.ColumnName))
+                        IEnumerable<ModelFormulaItem> tempList = JTableFormulaManager.ModelFormulaItemCollection.Where(f => f.SFZDY == SFZDY);
+                        /// 这两步不能缺 五个导出界面 这个界面表格头没有设置默认排序
+                        /// 先默认当做 按公式编号排 等字段有变化 或 设置了 默认排序
+                        /// 到时候 看怎么调整
+                        if (SortMemberPath == null)
                         {
-                            removeColumnList.Add(column);
+                            SortMemberPath = "FormulaID";
                         }
-                    }
-                    foreach (DataColumn column in removeColumnList)
-                    {
-                        dt.Columns.Remove(column);
-                    }
-                    dt.Columns.Add("IntermediateResult");
-
-                    foreach (DataRow row in dt.Rows)
-                    {
-                        var item = allList.Find(f => f.FormulaID == row[0].ToString());
-                        if (item != null && item.IntermediateResultsList != null && item.IntermediateResultsList.Count > 0)
+                        if (!SortMemberDirection.HasValue)
                         {
-                            List<string> results = new List<string>();
-                            item.IntermediateResultsList.ForEach(result =>
-                            {
-                                results.Add(result.Formula);
-                            });
-                            row["IntermediateResult"] = $"[{string.Join(", ", results)}]";
+                            SortMemberDirection = ListSortDirection.Ascending;
                         }
-                        if (row[4].ToString() == "1")
+
+                        if (SortMemberDirection == ListSortDirection.Ascending)
                         {
-                            row[4] = "强制";
+                            tempList = tempList.OrderBy(f => f.GetType().GetProperty(SortMemberPath).GetValue(f, null));
                         }
                         else
                         {
-                            row[4] = "提示";
+                            tempList = tempList.OrderByDescending(f => f.GetType().GetProperty(SortMemberPath).GetValue(f, null));
+                        }
+                        List<ModelFormulaItem> allList = tempList.ToList();
+                        DataTable dt = DataTableIListConverter.ToDataTable(allList, excludeFiledList);
+
+                        List<DataColumn> removeColumnList = new List<DataColumn>();
+                        foreach (DataColumn column in dt.Columns)
+                        {
+                            if (!excludeFiledList.Contains(column.ColumnName))
+                            {
+                                removeColumnList.Add(column);
+                            }
+                        }
+                        foreach (DataColumn column in removeColumnList)
+                        {
+                            dt.Columns.Remove(column);
+                        }
+                        dt.Columns.Add("IntermediateResult");
+
+                        foreach (DataRow row in dt.Rows)
+                        {
+                            var item = allList.Find(f => f.FormulaID == row[0].ToString());
+                            if (item != null && item.IntermediateResultsList != null && item.IntermediateResultsList.Count > 0)
+                            {
+                                List<string> results = new List<string>();
+                                item.IntermediateResultsList.ForEach(result =>
+                                {
+                                    results.Add(result.Formula);
+                                });
+                                row["IntermediateResult"] = $"[{string.Join(", ", results)}]";
+                            }
+                            if (row[4].ToString() == "1")
+                            {
+                                row[4] = "强制";
+                            }
+                            else
+                            {
+                                row[4] = "提示";
+                            }
+                        }
+                        if (GemBoxExcelHelper.ExportToExcel(dt, "校验公式", excelBindHead))
+                        {
+                            LinkedUserControl.Dispatcher.BeginInvoke(new Action(() =>
+                            {
+                                Window win = Window.GetWindow(LinkedUserControl);
+                                MessageBox.Show(win, "导出成功", "提示");
+                            }), null);
                         }
                     }
-                    if (GemBoxExcelHelper.ExportToExcel(dt, "校验公式", excelBindHead))
+                    else
                     {
-                        LinkedUserControl.Dispatcher.BeginInvoke(new Action(() =>
-                        {
-                            Window win = Window.GetWindow(LinkedUserControl);
-                            MessageBox.Show(win, "导出成功", "提示");
-                        }), null);
+                        MessageBox.Show("没有数据可以导出");
                     }
                 }
-                else
+                catch (Exception ex)
                 {
-                    MessageBox.Show("没有数据可以导出");
+                    MessageBox.Show("导出失败！原因：" + ex.Message);
                 }
                 this.LoadingVisible = false;
             });
@@ -574,7 +581,7 @@ namespace Beldevo.Year_2020_Rep.Formula.View
         }
         private void LoadDataTaskDispose()
         {
-            ItemsSource = null;
+            ItemsSource = new ObservableCollection<ModelFormulaItem>();
             if (LoadDataTask != null)
             {
                 if (LoadDataTask.IsCompleted || LoadDataTask.IsCanceled || LoadDataTask.IsFaulted)
