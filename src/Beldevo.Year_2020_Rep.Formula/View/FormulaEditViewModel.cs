@@ -455,7 +455,7 @@ namespace Beldevo.Year_2020_Rep.Formula.View
                         formula.DbTableNames.Add(param.DbTableName);
                         formula.JBDM += string.Format("{0}&", param.DbTableName);
                     }
-                    param.ParamType = 1;
+                    param.ParamType = (int)ParamType.变量;
                     param.DbColumnNameList = new List<ModelParamMapColumn>();
                     foreach (ModelJTableMappingItem item in map.Items)
                     {
@@ -490,23 +490,23 @@ namespace Beldevo.Year_2020_Rep.Formula.View
                     }
                     if (par.Contains(FormulaCommentString.Sourcelsgxdm) || par.Contains(FormulaCommentString.Sourcedqdm))
                     {
-                        param.ParamType = 2;
+                        param.ParamType = (int)ParamType.匹配条件;
                     }
                     else
                     {
-                        param.ParamType = 1;
+                        param.ParamType = (int)ParamType.变量;
                     }
                 }
                 else if (FormulaCommentString.ExpressionDmStr.Contains(par))
                 {
                     param.DbColumnName = "";
-                    param.ParamType = 2;
+                    param.ParamType = (int)ParamType.匹配条件;
                 }
                 else
                 {
-                    param.ParamType = 3;
+                    param.ParamType = (int)ParamType.公式参数;
                 }
-                if (param.ParamType != 3)
+                if (param.ParamType != (int)ParamType.公式参数)
                 {
                     formula.ModelParamMapColumnList.Add(param);
                 }
