@@ -29,11 +29,4 @@ namespace RulesEngine
         /// </summary>
         public List<string> Variables { get; set; }
     }
-
-    /// <summary>
-    /// 公式的显示文本（编辑器只创建它）
-    /// </summary>
-    public class TextToDisplay
-    {
-    }
 }

@@ -341,10 +341,7 @@ namespace Beldevo.Year_2020_Rep.Formula.View
         public bool CompileAllFormulaToDll(out string msg)
         {
             msg = "";
-            DateTime start = DateTime.Now;
-            bool result=JTableFormulaManager.CompileAllFormulaToDll(ref msg, ParDic);
-            TimeSpan span = DateTime.Now - start;
-            return result;
+            return JTableFormulaManager.CompileAllFormulaToDll(ref msg, ParDic);
         }
 
 /// <summary>
@@ -434,7 +431,6 @@ namespace Beldevo.Year_2020_Rep.Formula.View
                 variables.Add(item.Trim().ToLower());
             }
             List<string> paramSource = variables.Distinct().ToList();
-            TextToDisplay dis = new TextToDisplay();
             foreach (var par1 in paramSource)
             {
                 string par = par1.Trim();
@@ -553,8 +549,7 @@ namespace Beldevo.Year_2020_Rep.Formula.View
                 msg = ex.Message;
                 return false;
             }
-            string result1 = JTableFormulaManager.GetCSFromExpression(expression, formula);
-            formula.FormulaRun = result1;
+            formula.FormulaRun = JTableFormulaManager.GetCSFromExpression(expression, formula);
             return true;
         }
 
@@ -623,7 +618,6 @@ namespace Beldevo.Year_2020_Rep.Formula.View
 
             //表达式的虚拟参数
             ParDic = new Dictionary<string, string>();
-            TextToDisplay dis = new TextToDisplay();
             foreach (string str in FormulaCommentString.ExpressionDmStr)
             {
                 ParDic.Add(str, "\"1712sdddd34567hddhdddsdsdsd\"");
