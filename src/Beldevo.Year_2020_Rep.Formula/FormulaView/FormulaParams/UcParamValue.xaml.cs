@@ -21,7 +21,7 @@ namespace Beldevo.Year_2020_Rep.Formula.FormulaView.FormulaParams
 
         public string FomulaParamValue
         {
-            get { return tbxParam.Text.ToString(); }
+            get { return tbxParam.Text; }
             set { tbxParam.Text = value; }
         }      
     }

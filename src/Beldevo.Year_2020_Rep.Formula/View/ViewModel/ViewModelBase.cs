@@ -37,7 +37,7 @@ namespace Beldevo.Year_2020_Rep.Formula.View.ViewModel
             {
                 if (ErrorDic.ContainsKey(columnName))
                 {
-                    return ErrorDic[columnName] as string;
+                    return ErrorDic[columnName];
                 }
                 return null;
             }
